@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Clients.Dejavoo.Interfaces;
 using Clients.Dejavoo.Models;
-using Plugin.App.Extensions;
 using Plugin.App.Interfaces;
 using Plugin.App.Models;
 using Plugin.Sdk.Extensions;

@@ -1,0 +1,9 @@
+namespace Plugin.App.Models
+{
+    public class DejavooConfig
+    {
+        public string Server { get; set; }
+
+        public DejavooTerminal[] Terminals { get; set; }
+    }
+}
