@@ -6,6 +6,8 @@ using System.Threading;
 using Clients.Dejavoo.Clients;
 using Clients.Dejavoo.Models.Configs;
 using LazyCache;
+using LazyCache.Providers;
+using Microsoft.Extensions.Caching.Memory;
 using Plugin.App.Interfaces;
 using Plugin.App.Processors;
 using Plugin.App.Services;
@@ -40,7 +42,9 @@ namespace Plugin.App
             Log.Logger = _logger;
 
             var operations = PluginContext.Operations;
-            var configurationService = new DejavooConfigurationService(PluginContext.Integration, new CachingService(), _logger);
+            // The plug-in's own cache: CachingService() alone shares one cache with everything in the process.
+            var cache = new CachingService(new MemoryCacheProvider(new MemoryCache(new MemoryCacheOptions())));
+            var configurationService = new DejavooConfigurationService(PluginContext.Integration, cache, _logger);
             var paymentClient = new PaymentClient(new DejavooClientConfig { Server = configurationService.Get().Server }, _logger);
             var credentials = operations.GetDefaultCredentials();
             _paymentsTypeService = new DejavooPaymentsTypeService(operations);
