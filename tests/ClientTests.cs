@@ -68,7 +68,8 @@ public class ClientTests(SpinFixture spin)
         var adjusted = _client.TipAdjust(body);
 
         Assert.Equal("0000", adjusted.Data.GeneralResponse.StatusCode);
-        Assert.Equal((7m, 28m), (Listed(body.ReferenceId).Amounts.TipAmount, Listed(body.ReferenceId).Amounts.TotalAmount));
+        var amounts = Listed(body.ReferenceId).Amounts;
+        Assert.Equal((7m, 28m), (amounts.TipAmount, amounts.TotalAmount));
     }
 
     [Fact]

@@ -47,11 +47,14 @@ public class SpinTerminals(SpinSettings settings)
         sale.Amounts.TotalAmount = sale.Amounts.Amount + sale.Amounts.TipAmount + sale.Amounts.TaxAmount;
     });
 
-    public object StatusList(StatusListBody body) => Execute(body.Tpn, body.Authkey, transactions => new StatusListResponseData
+    public object StatusList(StatusListBody body) => Execute(body.Tpn, body.Authkey, transactions =>
     {
-        Transactions = transactions.Skip(Math.Max(body.TransactionFromIndex, 1) - 1)
-            .Take(Math.Max(body.TransactionToIndex - Math.Max(body.TransactionFromIndex, 1) + 1, 0)).ToArray(),
-        GeneralResponse = Response("0000", "Success", $"{transactions.Count} transactions")
+        var from = Math.Max(body.TransactionFromIndex, 1);
+        return new StatusListResponseData
+        {
+            Transactions = transactions.Skip(from - 1).Take(Math.Max(body.TransactionToIndex - from + 1, 0)).ToArray(),
+            GeneralResponse = Response("0000", "Success", $"{transactions.Count} transactions")
+        };
     });
 
     public object Settle(SettleBody body) => Execute(body.Tpn, body.Authkey, _ =>
