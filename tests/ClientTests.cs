@@ -1,7 +1,9 @@
 using Clients.Dejavoo.Clients;
 using Clients.Dejavoo.Models;
 using Clients.Dejavoo.Models.Configs;
+using Serilog;
 using Serilog.Core;
+using Serilog.Events;
 
 namespace Tests;
 
@@ -86,9 +88,18 @@ public class ClientTests(SpinFixture spin)
     [Fact]
     public void TerminalStatusIsOnline()
     {
-        var status = new CommonClient(Logger.None).TerminalStatus(spin.Server, SpinFixture.AuthKey, SpinFixture.Tpn);
+        var log = new LogEvents();
+        var status = new CommonClient(new LoggerConfiguration().WriteTo.Sink(log).CreateLogger())
+            .TerminalStatus(spin.Server, SpinFixture.AuthKey, SpinFixture.Tpn);
 
         Assert.Equal(("0000", "Online"), (status.Data.GeneralResponse.StatusCode, status.Data.GeneralResponse.Message));
+        Assert.Contains(log, item => item.RenderMessage().Contains("spin/v2/Common/TerminalStatus"));
+        Assert.DoesNotContain(log, item => item.RenderMessage().Contains(SpinFixture.AuthKey));
+    }
+
+    private sealed class LogEvents : List<LogEvent>, ILogEventSink
+    {
+        public void Emit(LogEvent logEvent) => Add(logEvent);
     }
 
     [Fact]

@@ -180,9 +180,9 @@ public sealed class PluginTests : IDisposable
         var error = Assert.Throws<PaymentActionFailedException>(() => _front.Pay(1, "card", 2000));
 
         Assert.Contains("частичная оплата", error.Message);
-        var transactions = Transactions().Where(item => item.InvoiceNumber == "1" && item.Amounts.Amount == 2000).ToList();
-        Assert.Equal("0000", transactions.Last().GeneralResponse.StatusCode);
-        Assert.Contains(Transactions(), item => item.GeneralResponse.StatusCode == "0001" && item.ReferenceId == transactions.Last().ReferenceId);
+        var partial = Transactions().Last(item => item.InvoiceNumber == "1" && item.GeneralResponse.StatusCode == "0001");
+        var reversal = Transactions().Last(item => item.ReferenceId == partial.ReferenceId);
+        Assert.Equal(("0000", partial.Amounts.Amount), (reversal.GeneralResponse.StatusCode, reversal.Amounts.Amount));
         Assert.Empty(order.Payments);
     }
 

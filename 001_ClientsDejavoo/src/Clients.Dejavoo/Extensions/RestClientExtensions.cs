@@ -36,7 +36,7 @@ namespace Clients.Dejavoo.Extensions
                     StatusCode = response?.StatusCode,
                     Content = response?.Content,
                     ErrorMessage = response?.ErrorMessage,
-                    ResponseUri = response?.ResponseUri
+                    ResponseUri = response?.ResponseUri?.GetLeftPart(UriPartial.Path)
                 };
 
                 if (response == null)
@@ -132,7 +132,7 @@ namespace Clients.Dejavoo.Extensions
                 .WaitAndRetry(retryCount, item => TimeSpan.FromSeconds(sleepSeconds), (restResponse, timeSpan, retryNumber, context) =>
                 {
                     logger.Information("Request failed. HttpStatusCode={StatusCode}. Waiting {TimeSpan} before retrying. Attempt number {RetryNumber}. Uri={ResponseUri}; RequestResponse={Content}", restResponse.Result.StatusCode,
-                        timeSpan, retryNumber, restResponse.Result.ResponseUri, restResponse.Result.Content);
+                        timeSpan, retryNumber, restResponse.Result.ResponseUri?.GetLeftPart(UriPartial.Path), restResponse.Result.Content);
                 }).Execute(() => client.Execute<T>(request, logger));
         }
 
@@ -145,7 +145,7 @@ namespace Clients.Dejavoo.Extensions
                 .WaitAndRetry(retryCount, item => TimeSpan.FromSeconds(sleepSeconds), (restResponse, timeSpan, retryNumber, context) =>
                 {
                     logger.Information("Request failed. HttpStatusCode={StatusCode}. Waiting {TimeSpan} before retrying. Attempt number {RetryNumber}. Uri={ResponseUri}; RequestResponse={Content}",
-                        restResponse.Result.StatusCode, timeSpan, retryNumber, restResponse.Result.ResponseUri, restResponse.Result.Content);
+                        restResponse.Result.StatusCode, timeSpan, retryNumber, restResponse.Result.ResponseUri?.GetLeftPart(UriPartial.Path), restResponse.Result.Content);
                 }).Execute(() => client.Execute(request, logger));
         }
 

@@ -195,8 +195,12 @@ public class DejavooTerminalService : IDejavooTerminalService
         
         if (response.StatusCode == "0001")
         {
-            const string msg = "Не удалось провести оплату через платежный терминал.(Доступна только частичная оплата).\nДля успешной оплаты по этой карте требуется создать платеж с суммой остатка по карте";
-            _paymentClient.Return(body);
+            var msg = "Не удалось провести оплату через платежный терминал.(Доступна только частичная оплата).\nДля успешной оплаты по этой карте требуется создать платеж с суммой остатка по карте";
+            body.Amount = amounts.Amount;
+            var reversal = _paymentClient.Return(body);
+            var reversed = reversal.IsSuccessful ? reversal.Data?.GeneralResponse : null;
+            if (reversed == null || reversed.StatusCode != "0000" && reversed.StatusCode != null)
+                msg = $"Не удалось провести оплату через платежный терминал.(Доступна только частичная оплата).\nНе удалось вернуть частично списанную сумму {amounts.Amount}: верните её через платежный терминал.";
             _printService.ErrorPrint(data, msg);
             throw new PaymentActionFailedException(msg);
         }
