@@ -23,12 +23,15 @@ public class ClientTests(SpinFixture spin)
     [Fact]
     public void SaleIsApprovedAndStatusListShowsIt()
     {
-        var sale = _client.Sale(Body(20)).Data;
+        var log = new LogEvents();
+        var sale = new PaymentClient(new DejavooClientConfig { Server = spin.Server }, log.Logger()).Sale(Body(20)).Data;
 
         Assert.Equal("0000", sale.GeneralResponse.StatusCode);
         Assert.Equal((20m, 2m, 1m, 23m), (sale.Amounts.Amount, sale.Amounts.TipAmount, sale.Amounts.TaxAmount, sale.Amounts.TotalAmount));
         Assert.Equal("1111", sale.CardData.Last4);
         Assert.Equal(sale.TransactionNumber, Listed(sale.ReferenceId).TransactionNumber);
+        Assert.Contains(log, item => item.RenderMessage().Contains(sale.ReferenceId));
+        Assert.DoesNotContain(log, item => item.RenderMessage().Contains(SpinFixture.AuthKey));
     }
 
     [Fact]
@@ -89,8 +92,7 @@ public class ClientTests(SpinFixture spin)
     public void TerminalStatusIsOnline()
     {
         var log = new LogEvents();
-        var status = new CommonClient(new LoggerConfiguration().WriteTo.Sink(log).CreateLogger())
-            .TerminalStatus(spin.Server, SpinFixture.AuthKey, SpinFixture.Tpn);
+        var status = new CommonClient(log.Logger()).TerminalStatus(spin.Server, SpinFixture.AuthKey, SpinFixture.Tpn);
 
         Assert.Equal(("0000", "Online"), (status.Data.GeneralResponse.StatusCode, status.Data.GeneralResponse.Message));
         Assert.Contains(log, item => item.RenderMessage().Contains("spin/v2/Common/TerminalStatus"));
@@ -99,6 +101,8 @@ public class ClientTests(SpinFixture spin)
 
     private sealed class LogEvents : List<LogEvent>, ILogEventSink
     {
+        public ILogger Logger() => new LoggerConfiguration().WriteTo.Sink(this).CreateLogger();
+
         public void Emit(LogEvent logEvent) => Add(logEvent);
     }
 

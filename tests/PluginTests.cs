@@ -78,6 +78,10 @@ public sealed class PluginTests : IDisposable
         Assert.Equal((item.Id.ToString(), 20m, 2m, 1m, "1111"), (payData.ReferenceId, payData.Amount, payData.Tip, payData.Tax, payData.Last4));
         Assert.Contains(Transactions(), sale => sale.ReferenceId == item.Id.ToString() && sale.InvoiceNumber == "1");
         Assert.Equal([("Dejavoo Tip", 2m), ("Dejavoo Tax", 1m)], order.Donations.Select(donation => (donation.Type.Name, donation.Sum)));
+        using var log = new StreamReader(new FileStream(Directory.GetFiles(Path.Combine(_configs, "logs")).Single(), FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
+        var logged = log.ReadToEnd();
+        Assert.Contains(item.Id.ToString(), logged);
+        Assert.DoesNotContain(SpinFixture.AuthKey, logged);
     }
 
     [Fact]

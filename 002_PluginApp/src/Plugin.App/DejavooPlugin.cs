@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Clients.Dejavoo.Clients;
+using Clients.Dejavoo.Models;
 using Clients.Dejavoo.Models.Configs;
 using LazyCache;
 using LazyCache.Providers;
@@ -38,7 +39,10 @@ namespace Plugin.App
         public DejavooPlugin()
         {
             var logPath = Path.Combine(PluginContext.Integration.GetConfigsDirectoryPath(), "logs", "dejavoo-.log");
-            _logger = new LoggerConfiguration().WriteTo.File(logPath, rollingInterval: RollingInterval.Day).CreateLogger();
+            // A terminal's auth key stays out of the log: the pay data that is logged carries its create body.
+            _logger = new LoggerConfiguration().WriteTo.File(logPath, rollingInterval: RollingInterval.Day)
+                .Destructure.ByTransforming<DejavooBody>(body => new { body.Amount, body.TipAmount, body.ReferenceId, body.Tpn, body.MerchantNumber, body.InvoiceNumber, body.PaymentType })
+                .CreateLogger();
             Log.Logger = _logger;
 
             var operations = PluginContext.Operations;

@@ -1,5 +1,6 @@
 using Serilog;
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Net;
@@ -8,12 +9,22 @@ using System.Threading.Tasks;
 using Polly;
 using RestSharp;
 using LazyCache;
+using Newtonsoft.Json.Linq;
 
 namespace Clients.Dejavoo.Extensions
 {
     internal static class RestClientExtensions
     {
         #region Private Methods
+
+        private static object WithoutAuthkey(object body)
+        {
+            if (body == null)
+                return null;
+            var json = JObject.FromObject(body);
+            json.Remove("Authkey");
+            return json.ToObject<Dictionary<string, object>>();
+        }
 
         private static void ExecuteToLog(RestClient client, RestRequest request, RestResponse response, ILogger logger, Stopwatch stopwatch)
         {
@@ -26,9 +37,9 @@ namespace Clients.Dejavoo.Extensions
                         .Select(item => new ValueTuple<string, object>(item.Name, item.Value)),
                     Headers = request.Parameters?.Where(i => i.Type == ParameterType.HttpHeader)
                         .Select(item => new ValueTuple<string, object>(item.Name, item.Value)),
-                    Body = request.Parameters?.Where(i => i.Type == ParameterType.RequestBody)
+                    Body = WithoutAuthkey(request.Parameters?.Where(i => i.Type == ParameterType.RequestBody)
                         .Select(item => new ValueTuple<string, object>(item.Name, item.Value))
-                        .FirstOrDefault().Item2
+                        .FirstOrDefault().Item2)
                 };
                 var response1 = new
                 {
