@@ -30,18 +30,18 @@ namespace Clients.Dejavoo.Extensions
         {
             try
             {
-                var request1 = new
+                var loggedRequest = new
                 {
                     Resource = request.Resource,
                     Parameters = request.Parameters?.Where(i => i.Type == ParameterType.GetOrPost)
-                        .Select(item => new ValueTuple<string, object>(item.Name, item.Value)),
+                        .Select(item => (item.Name, item.Value)),
                     Headers = request.Parameters?.Where(i => i.Type == ParameterType.HttpHeader)
-                        .Select(item => new ValueTuple<string, object>(item.Name, item.Value)),
+                        .Select(item => (item.Name, item.Value)),
                     Body = WithoutAuthkey(request.Parameters?.Where(i => i.Type == ParameterType.RequestBody)
-                        .Select(item => new ValueTuple<string, object>(item.Name, item.Value))
+                        .Select(item => (item.Name, item.Value))
                         .FirstOrDefault().Item2)
                 };
-                var response1 = new
+                var loggedResponse = new
                 {
                     Elapsed = stopwatch.Elapsed,
                     StatusCode = response?.StatusCode,
@@ -60,11 +60,11 @@ namespace Clients.Dejavoo.Extensions
                         logger.Error("{Method} {AbsolutePath} failed: Response timed out.", request.Method, client.BuildUri(request).AbsolutePath);
                     else
                         logger.Error(response.ErrorException, "{Method} {AbsolutePath} failed.\n{@Request}\n{@Response}", request.Method, client.BuildUri(request).AbsolutePath,
-                             request1, response1);
+                             loggedRequest, loggedResponse);
                 }
                 else
                     logger?.Information(response.ErrorException, "{Method} {AbsolutePath}\n{@Request}\n{@Response}", request.Method, client.BuildUri(request).AbsolutePath,
-                        request1, response1);
+                        loggedRequest, loggedResponse);
             }
             catch (Exception ex)
             {
