@@ -1,4 +1,4 @@
-// Calls one Clients.Dejavoo job against a SPIn server and prints what it answered:
+// Calls one Clients.Dejavoo method against a SPIn server and prints what it answered:
 //   SERVER status|settle TPN AUTHKEY
 //   SERVER sale|auth|return TPN AUTHKEY AMOUNT INVOICE [TIP]
 //   SERVER void|tipadjust TPN AUTHKEY REFERENCE_ID [TIP]
