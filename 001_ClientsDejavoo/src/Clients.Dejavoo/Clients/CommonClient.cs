@@ -45,8 +45,7 @@ namespace Clients.Dejavoo.Clients
                     .AddQueryParameter("request.authkey", authKey)
                     .AddHeader("Content-Type", "application/json");
 
-                var response = client.Execute<ResponseData>(request, _logger);
-                return response;
+                return client.Execute<ResponseData>(request, _logger);
             }
         }
 

@@ -51,8 +51,7 @@ namespace Clients.Dejavoo.Clients
             }.AddJsonBody(body)
                 .AddHeader("Content-Type", "application/json");
 
-            var response = _client.Execute<SettleResponseData>(request, _logger);
-            return response;
+            return _client.Execute<SettleResponseData>(request, _logger);
         }
 
         public RestResponse<ResponseData> Auth(DejavooBody body)
@@ -65,8 +64,7 @@ namespace Clients.Dejavoo.Clients
             }.AddJsonBody(body)
                 .AddHeader("Content-Type", "application/json");
 
-            var response = _client.Execute<ResponseData>(request, _logger);
-            return response;
+            return _client.Execute<ResponseData>(request, _logger);
         }
 
         public RestResponse<ResponseData> TipAdjust(DejavooBody body)
@@ -79,8 +77,7 @@ namespace Clients.Dejavoo.Clients
             }.AddJsonBody(body)
                 .AddHeader("Content-Type", "application/json");
 
-            var response = _client.Execute<ResponseData>(request, _logger);
-            return response;
+            return _client.Execute<ResponseData>(request, _logger);
         }
 
         public RestResponse<ResponseData> Return(DejavooBody body)
@@ -93,8 +90,7 @@ namespace Clients.Dejavoo.Clients
             }.AddJsonBody(body)
                 .AddHeader("Content-Type", "application/json");
 
-            var response = _client.Execute<ResponseData>(request, _logger);
-            return response;
+            return _client.Execute<ResponseData>(request, _logger);
         }
 
         public RestResponse<ResponseData> Void(DejavooBody body)
@@ -107,8 +103,7 @@ namespace Clients.Dejavoo.Clients
             }.AddJsonBody(body)
                 .AddHeader("Content-Type", "application/json");
 
-            var response = _client.Execute<ResponseData>(request, _logger);
-            return response;
+            return _client.Execute<ResponseData>(request, _logger);
         }
 
         public RestResponse<ResponseData> Sale(DejavooBody body)
@@ -121,8 +116,7 @@ namespace Clients.Dejavoo.Clients
             }.AddJsonBody(body)
                 .AddHeader("Content-Type", "application/json");
 
-            var response = _client.Execute<ResponseData>(request, _logger);
-            return response;
+            return _client.Execute<ResponseData>(request, _logger);
         }
 
         public RestResponse<StatusListResponseData> StatusList(StatusListBody body)
@@ -135,8 +129,7 @@ namespace Clients.Dejavoo.Clients
             }.AddJsonBody(body)
                 .AddHeader("Content-Type", "application/json");
 
-            var response = _client.Execute<StatusListResponseData>(request, _logger);
-            return response;
+            return _client.Execute<StatusListResponseData>(request, _logger);
         }
 
         #endregion Public Methods
